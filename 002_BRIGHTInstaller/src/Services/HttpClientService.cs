@@ -1,0 +1,44 @@
+using BRIGHT.Installer.Exceptions;
+using BRIGHT.Installer.Models;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Text.Json;
+
+namespace BRIGHT.Installer.Services;
+
+public static class HttpClientService
+{
+    public static async Task DownloadFileAsync(this HttpClient client, Uri uri, string fileName)
+    {
+        try
+        {
+            using var s = await client.GetStreamAsync(uri);
+            // FileMode.Create overwrites any existing file at this path.
+            using var fs = new FileStream(fileName, FileMode.Create);
+            await s.CopyToAsync(fs);
+        }
+        catch (Exception)
+        {
+            throw;
+        }
+    }
+
+    public static async Task<IEnumerable<BrightApp>> GetBrightApps()
+    {
+        var appsJsonUrl = "https://downloads.vendor.example/product-wpf/apps.json";
+        using var client = new HttpClient();
+        var request = new HttpRequestMessage(HttpMethod.Get, appsJsonUrl);
+        var httpResponse = await client.SendAsync(request);
+        var options = new JsonSerializerOptions(JsonSerializerDefaults.Web) { AllowTrailingCommas = true };
+        // A JSON null body maps to NoBrightAppsFoundException.
+        var apps = await httpResponse.Content.ReadFromJsonAsync(typeof(List<BrightApp>), options)
+            as IEnumerable<BrightApp> ?? throw new NoBrightAppsFoundException(appsJsonUrl);
+        // This check runs before the Active filter, so a list holding only inactive apps returns
+        // empty without throwing.
+        if (!apps.Any())
+            throw new NoActiveBrightAppsException(appsJsonUrl);
+        return apps.Where(x => x.Active).OrderBy(x => x.ApplicationName);
+    }
+
+    public static HttpClient GetHttpClient() => new();
+}
