@@ -1,0 +1,6 @@
+namespace BRIGHT.Shared.Abstractions.NumberValidation;
+
+public interface IValidationService
+{
+    IValidationOutputResult ValidateNumber(IValidationInputRequest request);
+}

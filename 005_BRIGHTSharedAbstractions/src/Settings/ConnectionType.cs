@@ -1,0 +1,8 @@
+namespace BRIGHT.Shared.Abstractions.Settings;
+
+public enum ConnectionType
+{
+    SQL,
+    Access,
+    ProvConnect
+}

@@ -1,0 +1,6 @@
+namespace BRIGHT.Shared.Abstractions.Settings;
+
+public interface ISettings
+{
+    string? AppCastUrl { get; set; }
+}
