@@ -23,8 +23,8 @@ namespace BRIGHT.UpdateChecker.Services;
 /// <seealso cref="IUpdateService" />
 public class UpdateService : IUpdateService, IUpdateServiceInternal
 {
-    private Package? _brightCode;
-    private Package? _brightCodeAppCompat;
+    private Package _brightCode;
+    private Package _brightCodeAppCompat;
     
     private string? _accessPath;
     private string? _sqlServer;
@@ -546,10 +546,9 @@ public class UpdateService : IUpdateService, IUpdateServiceInternal
             {
                 result = await updateEventArgs.CanContinueUpdateCallback?.Invoke()!;
 
-                // The wait happens only when UpdateDelayed has a subscriber; otherwise the
-                // callback runs again at once. DelayInterval comes from the arguments chosen in
-                // BeforeBeginUpdate.
-                if (!result.CanContinue && UpdateDelayed is not null)
+                // Waits DelayInterval (from the arguments chosen in BeforeBeginUpdate) before
+                // asking again; UpdateDelayed subscribers are told why.
+                if (!result.CanContinue)
                 {
                     await OnUpdateDelayed(new UpdateDelayedEventArgs(result.Message, updateEventArgs.DelayInterval));
 

@@ -89,7 +89,7 @@ namespace BRIGHT.UpdateChecker.ViewModels
             _hasDownloadFinished = false;
 
             // IsCriticalUpdate is forced to true while an attempt runs. ResetUpdateState sets it
-            // to false, not back to the value from the app cast item.
+            // back to the value from the app cast item.
             IsCriticalUpdate = true;
             UpdateProcessStarted = true;
             // WaitingForUsers stays true until the updater raises DownloadStarted.
@@ -131,7 +131,7 @@ namespace BRIGHT.UpdateChecker.ViewModels
 
             var appCastItem = updateServiceInternal.GetUpdate();
 
-            IsCriticalUpdate = appCastItem.IsCriticalUpdate;
+            IsCriticalUpdate = _isCriticalUpdateFromAppCast = appCastItem.IsCriticalUpdate;
             Title = $"A new version of {appCastItem.AppName} is available";
             Subtitle = $"{appCastItem.AppName} {appCastItem.Version} is now available (you have {appCastItem.AppVersionInstalled}). Would you like to download it now?";
             ReleaseDate = appCastItem.PublicationDate.ToLongDateString();
@@ -219,7 +219,7 @@ namespace BRIGHT.UpdateChecker.ViewModels
             WaitingForUsers = false;
             DownloadStarted = false;
             ProgressPercentage = 0;
-            IsCriticalUpdate = false;
+            IsCriticalUpdate = _isCriticalUpdateFromAppCast;
 
             MessageBox.Show(
                 message,
@@ -249,6 +249,7 @@ namespace BRIGHT.UpdateChecker.ViewModels
         private SparkleUpdater _subscribedUpdater;
         private bool _disposed;
         private bool _hasDownloadFinished;
+        private readonly bool _isCriticalUpdateFromAppCast;
 
         public void Dispose()
         {

@@ -1,6 +1,6 @@
 using BRIGHT.Installer.EventArgs;
 using BRIGHT.Installer.Models;
-using BRIGHT.Installer.Models.BrightApp;
+using static BRIGHT.Installer.Models.BrightApp;
 using BRIGHT.Installer.Services;
 using BRIGHT.Shared.Abstractions.Settings;
 using BRIGHT.Shared.Implementation.Settings;
@@ -46,7 +46,7 @@ public class Installer
         _applicationPath = applicationPath;
         _connectionType = connectionType;
 
-        if (_connectionType == ConnectionType.Sql)
+        if (_connectionType == ConnectionType.SQL)
         {
             string sqlUsername = _startupArgsProvider.Get("sqlUsername");
             string sqlPassword = _startupArgsProvider.Get("sqlPassword");
@@ -86,7 +86,7 @@ public class Installer
             OnUpdateStepCompleted("Installing package..");
             await InstallPackage();
 
-            if (_connectionType == ConnectionType.Sql && !string.IsNullOrWhiteSpace(_startupArgsProvider.Get("catalog")))
+            if (_connectionType == ConnectionType.SQL && !string.IsNullOrWhiteSpace(_startupArgsProvider.Get("catalog")))
             {
                 OnUpdateStepCompleted("Backing up database..");
                 await BackupDatabase();
@@ -127,7 +127,7 @@ public class Installer
             Version appDatabaseVersionMin = Utility.ToVersion(appCompatibility.DatabaseVersionMin);
             Version? appDatabaseVersionMax = Utility.ToVersion(appCompatibility.DatabaseVersionMax);
 
-            if (_connectionType == ConnectionType.Sql)
+            if (_connectionType == ConnectionType.SQL)
             {
                 _logger.Info("Checking compatibility SQL");
                 currentDatabaseVersion = await SQLHelper.GetAccessVersion(GetSqlConnectionString(), _sqlCredential);

@@ -33,11 +33,11 @@ public static class HttpClientService
         // A JSON null body maps to NoBrightAppsFoundException.
         var apps = await httpResponse.Content.ReadFromJsonAsync(typeof(List<BrightApp>), options)
             as IEnumerable<BrightApp> ?? throw new NoBrightAppsFoundException(appsJsonUrl);
-        // This check runs before the Active filter, so a list holding only inactive apps returns
-        // empty without throwing.
-        if (!apps.Any())
+        // The check runs after the Active filter, so a list holding only inactive apps throws too.
+        var activeApps = apps.Where(x => x.Active).OrderBy(x => x.ApplicationName).ToList();
+        if (activeApps.Count == 0)
             throw new NoActiveBrightAppsException(appsJsonUrl);
-        return apps.Where(x => x.Active).OrderBy(x => x.ApplicationName);
+        return activeApps;
     }
 
     public static HttpClient GetHttpClient() => new();

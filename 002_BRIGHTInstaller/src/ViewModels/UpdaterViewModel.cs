@@ -11,7 +11,7 @@ using EventArgsInstaller = BRIGHT.Installer.EventArgs;
 
 namespace BRIGHT.Installer.ViewModels;
 
-public partial class UpdaterViewModel : ObservableObject
+public partial class UpdaterViewModel : ObservableObject, IUpdateManager
 {
     private readonly IStartupArgsProvider _startupArgsProvider;
     private readonly Helpers.Installer _installer;
@@ -106,9 +106,9 @@ public partial class UpdaterViewModel : ObservableObject
     private ConnectionType GetConnectionType()
     {
         if (_startupArgsProvider.HasValue("access_path"))
-            return ConnectionType.AccessDB;
+            return ConnectionType.Access;
         if (_startupArgsProvider.HasValue("database"))
-            return ConnectionType.SqlServer;
+            return ConnectionType.SQL;
         return ConnectionType.ProvConnect;
     }
 

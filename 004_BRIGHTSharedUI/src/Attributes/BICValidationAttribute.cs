@@ -21,7 +21,7 @@ public class BICValidationAttribute : ValidationAttribute
 
         var request = new ValidationInputRequest
         {
-            Type = ValidationType.BankNumber,
+            Type = ValidationType.BIC,
             Number = number
         };
 

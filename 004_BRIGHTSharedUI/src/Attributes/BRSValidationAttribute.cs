@@ -21,7 +21,7 @@ public class BRSValidationAttribute : ValidationAttribute
 
         var request = new ValidationInputRequest
         {
-            Type = ValidationType.OtherCompanyAddon,
+            Type = ValidationType.BRS,
             Number = number
         };
 

@@ -21,7 +21,7 @@ public class BTWValidationAttribute : ValidationAttribute
 
         var request = new ValidationInputRequest
         {
-            Type = ValidationType.VatNumber,
+            Type = ValidationType.BTW,
             Number = number
         };
 

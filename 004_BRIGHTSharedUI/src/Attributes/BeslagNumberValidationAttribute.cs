@@ -29,7 +29,7 @@ public class BeslagNumberValidationAttribute : ValidationAttribute
 
         var request = new ValidationInputRequest
         {
-            Type = ValidationType.AnimalDelivery,
+            Type = ValidationType.BeslagNumber,
             Number = number,
             IsLiveStockFarmer = IsLiveStock
         };

@@ -21,7 +21,7 @@ public class CompanyNumberValidationAttribute : ValidationAttribute
 
         var request = new ValidationInputRequest
         {
-            Type = ValidationType.CompanyRegistration,
+            Type = ValidationType.CompanyNumber,
             Number = number
         };
 

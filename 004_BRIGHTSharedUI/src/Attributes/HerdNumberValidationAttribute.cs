@@ -21,7 +21,7 @@ public class HerdNumberValidationAttribute : ValidationAttribute
 
         var request = new ValidationInputRequest
         {
-            Type = ValidationType.AnimalRegistration,
+            Type = ValidationType.HerdNO,
             Number = number
         };
 

@@ -21,7 +21,7 @@ public class HitNumberValidationAttribute : ValidationAttribute
 
         var request = new ValidationInputRequest
         {
-            Type = ValidationType.IPI,
+            Type = ValidationType.HitNumber,
             Number = number
         };
 

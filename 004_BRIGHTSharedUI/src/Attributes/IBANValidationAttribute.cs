@@ -21,7 +21,7 @@ public class IBANValidationAttribute : ValidationAttribute
 
         var request = new ValidationInputRequest
         {
-            Type = ValidationType.IbanNumber,
+            Type = ValidationType.IBAN,
             Number = number
         };
 

@@ -38,7 +38,7 @@ public class KvKValidationAttribute : ValidationAttribute
 
         var request = new ValidationInputRequest
         {
-            Type = ValidationType.CommercialRegister,
+            Type = ValidationType.KvK,
             Number = number,
             Iso2 = iso2Value?.ToString()
         };

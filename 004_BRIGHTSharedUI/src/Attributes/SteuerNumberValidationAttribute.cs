@@ -21,7 +21,7 @@ public class SteuerNumberValidationAttribute : ValidationAttribute
 
         var request = new ValidationInputRequest
         {
-            Type = ValidationType.TaxNumber,
+            Type = ValidationType.SteuerNr,
             Number = number
         };
 

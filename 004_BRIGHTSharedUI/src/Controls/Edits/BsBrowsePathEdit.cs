@@ -1,4 +1,3 @@
-using BRIGHT.Shared.UI.Controls.Edits.Helpers.Caching;
 using DevExpress.Xpf.Editors;
 using System.Windows;
 using System.Windows.Input;

@@ -1,4 +1,3 @@
-using BRIGHT.Shared.UI.Controls.Edits.Helpers.Caching;
 using DevExpress.Xpf.Core;
 using System.Windows;
 using System.Windows.Input;

@@ -1,5 +1,3 @@
-using BRIGHT.Shared.UI.Controls.Edits.Helpers;
-using BRIGHT.Shared.UI.Controls.Edits.Helpers.Caching;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Helpers;
 using System;

@@ -1,4 +1,3 @@
-using BRIGHT.Shared.UI.Controls.Edits.Helpers.Caching;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Grid.LookUp;
 using System.Windows;

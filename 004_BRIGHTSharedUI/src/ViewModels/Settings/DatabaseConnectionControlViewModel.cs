@@ -113,7 +113,7 @@ namespace BRIGHT.Shared.UI.ViewModels.Settings
          {
             AccessPath = _connectionInfoTemplate.AccessPath,
             Package = _connectionInfoTemplate.Package,
-            ConnectionType = ConnectionType.SqlServer,
+            ConnectionType = ConnectionType.SQL,
             Server = Form.Server.Trim(),
             Database = Form.IsDatabaseRequired ? Form.Database?.Trim() : string.Empty,
             Username = Form.Username.Trim(),

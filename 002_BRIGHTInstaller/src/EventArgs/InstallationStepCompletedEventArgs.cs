@@ -1,0 +1,6 @@
+namespace BRIGHT.Installer.EventArgs;
+
+public class InstallationStepCompletedEventArgs(string message) : System.EventArgs
+{
+    public string Message { get; } = message;
+}

@@ -1,0 +1,3 @@
+-- Runs before the built-in migrations on every install and removes what older installers left behind.
+-- Nothing is left behind yet; add each removal here as a guarded statement, e.g.
+-- IF OBJECT_ID(N'dbo.<old table>', N'U') IS NOT NULL DROP TABLE dbo.<old table>;
