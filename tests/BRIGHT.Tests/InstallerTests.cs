@@ -1,6 +1,4 @@
 using System.IO.Compression;
-using System.Net;
-using System.Net.Sockets;
 using BRIGHT.Installer.Services;
 using BRIGHT.Installer.ViewModels;
 using BRIGHT.Shared.Abstractions.Settings;
@@ -63,18 +61,9 @@ public class InstallerTests
         using (var writer = new StreamWriter(zip.CreateEntry("bin/app.txt").Open()))
             writer.Write("new version");
 
-        int port = FreePort();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        var serving = Task.Run(async () =>
-        {
-            var context = await listener.GetContextAsync();
-            await context.Response.OutputStream.WriteAsync(package.ToArray());
-            context.Response.Close();
-        });
+        var (baseUrl, serving) = Loopback.ServeOnce(package.ToArray());
 
-        var args = new StartupArgsProvider(NoDatabaseArgs(appPath, $"http://127.0.0.1:{port}/BRIGHT.zip"));
+        var args = new StartupArgsProvider(NoDatabaseArgs(appPath, baseUrl + "BRIGHT.zip"));
         var installer = new BRIGHT.Installer.Helpers.Installer(args, new Logger());
 
         await installer.Install(appPath, ConnectionType.ProvConnect, null, null);
@@ -87,14 +76,5 @@ public class InstallerTests
         Assert.Contains("Updated successfully!", File.ReadAllText(Path.Combine(root, "BRIGHT-Install", "updatelog.txt")));
         Assert.False(File.Exists(zipPath));
         Directory.Delete(root, true);
-    }
-
-    private static int FreePort()
-    {
-        var tcp = new TcpListener(IPAddress.Loopback, 0);
-        tcp.Start();
-        int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
-        tcp.Stop();
-        return port;
     }
 }

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using BRIGHT.Shared.Abstractions.Settings;
 using BRIGHT.UpdateChecker.EventArguments;
@@ -89,31 +87,13 @@ public class UpdateCheckerTests
               </channel>
             </rss>
             """;
-        var port = FreePort();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        var serving = Task.Run(async () =>
-        {
-            var context = await listener.GetContextAsync();
-            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(appCast));
-            context.Response.Close();
-        });
+        var (baseUrl, serving) = Loopback.ServeOnce(Encoding.UTF8.GetBytes(appCast));
 
-        var loaded = await AppCast.LoadFromUrl($"http://127.0.0.1:{port}/appcast.xml");
+        var loaded = await AppCast.LoadFromUrl(baseUrl + "appcast.xml");
         await serving;
 
         Assert.Equal("https://downloads.example/BRIGHT.zip", loaded.Channel.Link);
         Assert.True(loaded.Channel.ForceFrameworkUpdate);
         Assert.Equal("1.2.0", loaded.Channel.Item!.Enclosure!.Version);
-    }
-
-    private static int FreePort()
-    {
-        var tcp = new TcpListener(IPAddress.Loopback, 0);
-        tcp.Start();
-        int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
-        tcp.Stop();
-        return port;
     }
 }
