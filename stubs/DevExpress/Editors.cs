@@ -29,10 +29,21 @@ public class TextEdit : TextBox
     private bool _showingText;
     private bool _takingText;
 
+    /// <summary>
+    /// Setting it, even to the value it already holds, shows that value's text again.
+    /// </summary>
     public object? EditValue
     {
         get => GetValue(EditValueProperty);
-        set => SetValue(EditValueProperty, value);
+        set
+        {
+            bool unchanged = Equals(EditValue, value);
+            SetValue(EditValueProperty, value);
+            if (unchanged)
+            {
+                OnEditValueChanged(value);
+            }
+        }
     }
 
     protected virtual void OnEditValueChanged(object? value)
@@ -182,13 +193,13 @@ public class BrowsePathEdit : ButtonEdit
 }
 
 /// <summary>
-/// A number taken when the field is left; Up/Down and the mouse wheel step it by one.
+/// A number taken when the field is left. BsSpinEdit turns spinning off, so none is stood in for.
 /// </summary>
 public class SpinEdit : ButtonEdit
 {
-    public bool AllowSpin { get; set; } = true;
+    public bool AllowSpin { get; set; }
 
-    public bool AllowSpinOnMouseWheel { get; set; } = true;
+    public bool AllowSpinOnMouseWheel { get; set; }
 
     protected override void OnTextEdited()
     {
@@ -207,37 +218,6 @@ public class SpinEdit : ButtonEdit
         else
         {
             ShowText(FormatValue(EditValue));
-        }
-    }
-
-    protected override void OnDefaultButtonClick() => Spin(1);
-
-    protected override void OnPreviewKeyDown(KeyEventArgs e)
-    {
-        if (e.Key is Key.Up or Key.Down && AllowSpin)
-        {
-            Spin(e.Key == Key.Up ? 1 : -1);
-            e.Handled = true;
-        }
-        base.OnPreviewKeyDown(e);
-    }
-
-    protected override void OnPreviewMouseWheel(MouseWheelEventArgs e)
-    {
-        if (AllowSpinOnMouseWheel && AllowSpin && IsKeyboardFocusWithin)
-        {
-            Spin(Math.Sign(e.Delta));
-            e.Handled = true;
-        }
-        base.OnPreviewMouseWheel(e);
-    }
-
-    private void Spin(int step)
-    {
-        if (AllowSpin)
-        {
-            CommitText();
-            EditValue = Convert.ToDecimal(EditValue ?? 0m) + step;
         }
     }
 }
@@ -326,9 +306,9 @@ public class HyperlinkEdit : TextEdit
         Cursor = Cursors.Hand;
     }
 
-    protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+    protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
     {
-        base.OnMouseLeftButtonUp(e);
+        base.OnPreviewMouseLeftButtonUp(e);
         if (Text.Length > 0)
         {
             Process.Start(new ProcessStartInfo(Text) { UseShellExecute = true });
@@ -479,16 +459,15 @@ public class DateEdit : PopupBaseEdit
 
     public MaskType MaskType { get; set; }
 
-    public bool ValidateOnTextInput { get; set; } = true;
+    /// <summary>
+    /// BsDateEdit turns it off, so typed text is taken only when the field is left.
+    /// </summary>
+    public bool ValidateOnTextInput { get; set; }
 
     protected override string FormatValue(object? value) => value is DateTime date ? date.ToString("d") : base.FormatValue(value);
 
     protected override void OnTextEdited()
     {
-        if (ValidateOnTextInput && DateTime.TryParse(Text, out DateTime date))
-        {
-            EditValue = date;
-        }
     }
 
     protected override void CommitText()

@@ -33,13 +33,14 @@ public class SparkleUpdater
     public event Action<object, AppCastItem, ItemDownloadProgressEventArgs>? DownloadMadeProgress;
     public event Action? CloseApplication;
 
-    /// <summary>The entry assembly's version, e.g. "1.2.0.0".</summary>
+    /// <summary>The entry assembly's version as major.minor.build, the appcast's form, e.g. "1.2.0".</summary>
     public string GetInstalledVersion() =>
-        Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? "0.0.0.0";
+        (Assembly.GetEntryAssembly()?.GetName().Version ?? new Version(0, 0, 0)).ToString(3);
 
     /// <summary>
-    /// Reads the appcast and returns its items newer than the installed version. Nothing is skipped
-    /// here, so ignoreSkippedVersions changes nothing. A failed download or parse throws.
+    /// Reads the appcast and returns its items newer than the installed version, compared on
+    /// major.minor.build. Nothing is skipped here, so ignoreSkippedVersions changes nothing. A
+    /// failed download or parse throws.
     /// </summary>
     public async Task<UpdateInfo> CheckForUpdatesQuietly(bool ignoreSkippedVersions)
     {
@@ -61,7 +62,7 @@ public class SparkleUpdater
                 ReleaseNotesLink = (string?)x.item.Element(Sparkle + "releaseNotesLink") ?? string.Empty,
                 PublicationDate = DateTime.TryParse((string?)x.item.Element("pubDate"), CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) ? date : default
             })
-            .Where(i => Version.TryParse(i.Version, out var v) && v > Version.Parse(installed))
+            .Where(i => Version.TryParse(i.Version, out var v) && new Version(v.Major, v.Minor, Math.Max(v.Build, 0)) > Version.Parse(installed))
             .OrderByDescending(i => Version.Parse(i.Version))
             .ToList();
 

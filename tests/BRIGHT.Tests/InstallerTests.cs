@@ -63,7 +63,8 @@ public class InstallerTests
 
         var (baseUrl, serving) = Loopback.ServeOnce(package.ToArray());
 
-        var args = new StartupArgsProvider(NoDatabaseArgs(appPath, baseUrl + "BRIGHT.zip"));
+        // Started by hand without application_path: the installer is handed the folder to install into.
+        var args = new StartupArgsProvider(NoDatabaseArgs(appPath, baseUrl + "BRIGHT.zip")[1..]);
         var installer = new BRIGHT.Installer.Helpers.Installer(args, new Logger());
 
         await installer.Install(appPath, ConnectionType.ProvConnect, null, null);

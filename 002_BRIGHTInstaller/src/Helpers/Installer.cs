@@ -695,7 +695,7 @@ public class Installer
 
     private async Task CreateAppSettings(ConnectionType connectionType, Package? brightCode)
     {
-        var appDir = _startupArgsProvider.Get("application_path");
+        var appDir = _applicationPath;
 
         var dest = Path.Combine(appDir, "Config", "appsettings.json");
         if (File.Exists(dest))
