@@ -481,7 +481,10 @@ public class DateEdit : PopupBaseEdit
         {
             EditValue = date;
         }
-        ShowText(FormatValue(EditValue));
+        else
+        {
+            ShowText(FormatValue(EditValue));
+        }
     }
 
     protected override void OnIsPopupOpenChanged(bool isOpen)
