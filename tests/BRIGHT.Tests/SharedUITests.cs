@@ -28,14 +28,14 @@ public class SharedUITests
         public string? Country { get; set; }
     }
 
-    private class FakeDatabaseService : IDatabaseService
+    private class FakeDatabaseService(Func<Task<IReadOnlyList<string>>>? answer = null) : IDatabaseService
     {
         public int Calls { get; private set; }
 
         public Task<IReadOnlyList<string>> GetDatabasesAsync(IConnectionInfo connectionInfo)
         {
             Calls++;
-            return Task.FromResult<IReadOnlyList<string>>(["db", "other"]);
+            return answer?.Invoke() ?? Task.FromResult<IReadOnlyList<string>>(["db", "other"]);
         }
     }
 
@@ -167,6 +167,29 @@ public class SharedUITests
         vm.Form.Server = "srv2";
 
         Assert.Equal(string.Empty, vm.Form.Database);
+        Assert.Empty(vm.Databases);
+
+        // A lookup still running for the old server drops its answer.
+        var pending = new TaskCompletionSource<IReadOnlyList<string>>();
+        vm = new DatabaseConnectionControlViewModel(new FakeDatabaseService(() => pending.Task));
+        await vm.InitializeAsync(new ConnectionInfo { Server = "srv", Username = "u", Password = "p" });
+        Task lookup = vm.LoadDatabasesOnDemandAsync();
+        vm.Form.Server = "srv2";
+        pending.SetResult(["old"]);
+        await lookup;
+        Assert.Empty(vm.Databases);
+    }
+
+    [Fact]
+    public async Task ControlViewModel_LookupThatFails_ShowsTheError()
+    {
+        var vm = new DatabaseConnectionControlViewModel(new FakeDatabaseService(
+            () => Task.FromException<IReadOnlyList<string>>(new InvalidOperationException("Login failed"))));
+        await vm.InitializeAsync(new ConnectionInfo { Server = "srv", Username = "u", Password = "p" });
+
+        await vm.LoadDatabasesOnDemandAsync();
+
+        Assert.Equal("Login failed", vm.FeedbackMessage);
         Assert.Empty(vm.Databases);
     }
 

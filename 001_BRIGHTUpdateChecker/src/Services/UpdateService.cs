@@ -722,8 +722,8 @@ public class UpdateService : IUpdateService, IUpdateServiceInternal
         {
             arguments.Add("database", "\"" + _sqlServer + "\"");
             arguments.Add("catalog", "\"" + _sqlDatabase + "\"");
-            arguments.Add("sqlUsername", _sqlUsername);
-            arguments.Add("sqlPassword", _sqlPassword);
+            arguments.Add("sqlUsername", "\"" + _sqlUsername + "\"");
+            arguments.Add("sqlPassword", "\"" + _sqlPassword + "\"");
             arguments.Add("installAccessDbEngine", false);
         }
         else if (_databaseConnector is OleDbDatabaseConnector)

@@ -33,6 +33,7 @@ public class Installer
     private string _applicationPath = "";
     private string _errorLogPath = "";
     private ConnectionType _connectionType;
+    private bool _backupCreated;
 
     public Installer(IStartupArgsProvider startupArgsProvider, ILogger logger)
     {
@@ -297,6 +298,7 @@ public class Installer
             {
                 FileSystemHelper.CopyDirectory(_applicationPath, TEMP_UPDATE_FOLDER_PATH);
             });
+            _backupCreated = true;
 
             _logger.Info("Overwriting app directory with new files.");
             await Task.Run(() =>
@@ -616,7 +618,11 @@ public class Installer
         {
             await Task.Run(() =>
             {
-                FileSystemHelper.DeleteDirectory(_applicationPath);
+                // Only a backup made by this run replaces the application directory.
+                if (_backupCreated)
+                {
+                    FileSystemHelper.DeleteDirectory(_applicationPath);
+                }
             });
 
             await Task.Run(() =>
@@ -631,7 +637,10 @@ public class Installer
 
         await Task.Run(() =>
         {
-            FileSystemHelper.CopyDirectory(TEMP_UPDATE_FOLDER_PATH, _applicationPath);
+            if (_backupCreated)
+            {
+                FileSystemHelper.CopyDirectory(TEMP_UPDATE_FOLDER_PATH, _applicationPath);
+            }
         });
 
         await WriteLog();

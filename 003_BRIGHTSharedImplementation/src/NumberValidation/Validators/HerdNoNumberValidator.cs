@@ -30,7 +30,7 @@ namespace BRIGHT.Shared.Implementation.NumberValidation.Validators
                 case 4:
                     var singleDigit = herdNumber.Substring(0, 1);
                     var doubleDigit = herdNumber.Substring(0, 2);
-                    if (!Regex.Match(herdNumber, @"^[E|F|M|S]\d{3}$|^CN\d{2}$").Success) return result;
+                    if (!Regex.Match(herdNumber, @"^[EFMS]\d{3}$|^CN\d{2}$").Success) return result;
                     result.IsValid = true;
                     result.Role = GetRoleBySingleDigit(singleDigit);
                     if (doubleDigit == "CN") result.Role = "AB";

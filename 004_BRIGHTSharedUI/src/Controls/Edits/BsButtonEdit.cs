@@ -23,7 +23,7 @@ public class BsButtonEdit : ButtonEdit
         nameof(ButtonCommandParameter), typeof(object), typeof(BsButtonEdit), new PropertyMetadata(null, OnButtonPropertyChanged));
 
     public static readonly DependencyProperty ButtonToolTipProperty = DependencyProperty.Register(
-        nameof(ButtonToolTip), typeof(string), typeof(BsButtonEdit), new PropertyMetadata(string.Empty));
+        nameof(ButtonToolTip), typeof(string), typeof(BsButtonEdit), new PropertyMetadata(string.Empty, OnButtonPropertyChanged));
 
     public static readonly DependencyProperty AllowTabEnterProperty = DependencyProperty.Register(
         nameof(AllowTabEnter), typeof(bool), typeof(BsButtonEdit), new PropertyMetadata(true));
@@ -80,8 +80,7 @@ public class BsButtonEdit : ButtonEdit
     }
 
     /// <summary>
-    /// Shared callback for the button properties. ButtonToolTip has no callback, so its value
-    /// reaches the button only when UpdateButtonInfo runs for another reason.
+    /// Shared callback for the button properties.
     /// </summary>
     private static void OnButtonPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {

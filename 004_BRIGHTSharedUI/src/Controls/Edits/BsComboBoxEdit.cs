@@ -84,8 +84,6 @@ public class BsComboBoxEdit : ComboBoxEdit, IBsLookupControl
     public BsComboBoxEdit()
     {
         HorizontalContentAlignment = HorizontalAlignment.Left;
-        this.SubstituteDisplayFilter += WildCardPicker_SubstituteDisplayFilter;
-        this.ProcessNewValue += BsComboBoxEdit_ProcessNewValue;
 
         this.ImmediatePopup = true;
         this.AutoComplete = true;
@@ -110,6 +108,9 @@ public class BsComboBoxEdit : ComboBoxEdit, IBsLookupControl
 
     private void BsComboBoxEdit_Loaded(object sender, RoutedEventArgs e)
     {
+        this.SubstituteDisplayFilter += WildCardPicker_SubstituteDisplayFilter;
+        this.ProcessNewValue += BsComboBoxEdit_ProcessNewValue;
+
         this.PreviewMouseDown += SavePreviousValue;
         this.GotFocus += SavePreviousValue;
     }

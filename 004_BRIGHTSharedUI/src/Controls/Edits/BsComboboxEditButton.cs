@@ -27,7 +27,7 @@ public class BsComboboxEditButton : BsComboBoxEdit
 
     public static readonly DependencyProperty ButtonCommandParameterProperty = DependencyProperty.Register(nameof(ButtonCommandParameter), typeof(object), typeof(BsComboboxEditButton), new PropertyMetadata(null, OnButtonPropertyChanged));
 
-    public static readonly DependencyProperty ButtonToolTipProperty = DependencyProperty.Register(nameof(ButtonToolTip), typeof(string), typeof(BsComboboxEditButton), new PropertyMetadata(string.Empty));
+    public static readonly DependencyProperty ButtonToolTipProperty = DependencyProperty.Register(nameof(ButtonToolTip), typeof(string), typeof(BsComboboxEditButton), new PropertyMetadata(string.Empty, OnButtonPropertyChanged));
 
     private readonly ImageButtonInfo _buttonInfo;
 

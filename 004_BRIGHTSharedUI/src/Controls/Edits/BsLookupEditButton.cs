@@ -59,7 +59,7 @@ public class BsLookupEditButton : BsLookupEdit
             nameof(ButtonToolTip),
             typeof(string),
             typeof(BsLookupEditButton),
-            new PropertyMetadata(string.Empty));
+            new PropertyMetadata(string.Empty, OnButtonPropertyChanged));
 
     private readonly ImageButtonInfo _buttonInfo;
 

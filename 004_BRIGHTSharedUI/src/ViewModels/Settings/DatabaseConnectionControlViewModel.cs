@@ -24,6 +24,11 @@ namespace BRIGHT.Shared.UI.ViewModels.Settings
       /// initialization does not wipe the Database just loaded.
       /// </summary>
       private bool _isInitializing;
+      /// <summary>
+      /// Incremented by InvalidateDatabaseLookupCache, so a lookup started for earlier values
+      /// drops its result.
+      /// </summary>
+      private int _lookupVersion;
 
       [ObservableProperty]
       private bool isDatabaseLoading;
@@ -165,10 +170,16 @@ namespace BRIGHT.Shared.UI.ViewModels.Settings
 
       private async Task LoadDatabasesAsync()
       {
+         int lookupVersion = _lookupVersion;
          try
          {
             IsDatabaseLoading = true;
             IReadOnlyList<string> databases = await _databaseService.GetDatabasesAsync(CreateLookupConnectionInfo());
+            if (lookupVersion != _lookupVersion)
+            {
+               return;
+            }
+
             Databases = databases;
 
             // Clears a selection that the server did not return. The comparison ignores case, so
@@ -181,19 +192,29 @@ namespace BRIGHT.Shared.UI.ViewModels.Settings
          }
          catch (Exception ex)
          {
+            if (lookupVersion != _lookupVersion)
+            {
+               return;
+            }
+
             // A failed lookup leaves an empty list rather than the previous one.
             Databases = Array.Empty<string>();
-            SetFeedback(_isInitializing ? ex.Message : string.Empty);
+            SetFeedback(ex.Message);
          }
          finally
          {
-            IsDatabaseLoading = false;
+            // A newer lookup owns the flag once this one is dropped.
+            if (lookupVersion == _lookupVersion)
+            {
+               IsDatabaseLoading = false;
+            }
          }
       }
 
       private void InvalidateDatabaseLookupCache()
       {
          // Also clears the loading flag, so the focus handler is free to start a new lookup.
+         _lookupVersion++;
          IsDatabaseLoading = false;
          Databases = Array.Empty<string>();
       }

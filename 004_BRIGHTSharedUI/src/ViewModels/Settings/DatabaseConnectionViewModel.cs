@@ -140,7 +140,7 @@ namespace BRIGHT.Shared.UI.ViewModels.Settings
 
       private bool CanSave()
       {
-         return !IsSaving && HasAllRequiredInput() && !Connection.Form.HasErrors;
+         return !IsSaving && !Connection.IsDatabaseLoading && HasAllRequiredInput() && !Connection.Form.HasErrors;
       }
 
       private bool HasAllRequiredInput()
