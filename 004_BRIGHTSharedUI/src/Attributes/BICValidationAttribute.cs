@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations;
 namespace BRIGHT.Shared.UI.Attributes;
 
 /// <summary>
-/// Validates the value as a BankNumber through the shared service.
+/// Validates the value as a BIC through the shared service.
 /// </summary>
 public class BICValidationAttribute : ValidationAttribute
 {

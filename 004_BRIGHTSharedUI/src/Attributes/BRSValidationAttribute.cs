@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations;
 namespace BRIGHT.Shared.UI.Attributes;
 
 /// <summary>
-/// Validates the value as OtherCompanyAddon through the shared service.
+/// Validates the value as a BRS number through the shared service.
 /// </summary>
 public class BRSValidationAttribute : ValidationAttribute
 {

@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations;
 namespace BRIGHT.Shared.UI.Attributes;
 
 /// <summary>
-/// Checks a number as AnimalDelivery. IsLiveStock is passed to the service as IsLiveStockFarmer.
+/// Checks a number as a beslag number. IsLiveStock is passed to the service as IsLiveStockFarmer.
 /// </summary>
 public class BeslagNumberValidationAttribute : ValidationAttribute
 {

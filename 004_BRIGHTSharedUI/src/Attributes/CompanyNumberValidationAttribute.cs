@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations;
 namespace BRIGHT.Shared.UI.Attributes;
 
 /// <summary>
-/// Validates the value as a CompanyRegistration number through the shared service.
+/// Validates the value as a company number through the shared service.
 /// </summary>
 public class CompanyNumberValidationAttribute : ValidationAttribute
 {

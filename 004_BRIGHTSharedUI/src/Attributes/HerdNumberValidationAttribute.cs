@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations;
 namespace BRIGHT.Shared.UI.Attributes;
 
 /// <summary>
-/// Validates the value as an AnimalRegistration number through the shared service.
+/// Validates the value as a herd number through the shared service.
 /// </summary>
 public class HerdNumberValidationAttribute : ValidationAttribute
 {

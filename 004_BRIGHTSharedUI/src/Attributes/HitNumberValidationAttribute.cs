@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations;
 namespace BRIGHT.Shared.UI.Attributes;
 
 /// <summary>
-/// Validates the value as an IPI number through the shared service.
+/// Validates the value as a HIT number through the shared service.
 /// </summary>
 public class HitNumberValidationAttribute : ValidationAttribute
 {

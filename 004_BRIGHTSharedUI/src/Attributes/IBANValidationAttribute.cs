@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations;
 namespace BRIGHT.Shared.UI.Attributes;
 
 /// <summary>
-/// Validates the value as an IbanNumber through the shared service.
+/// Validates the value as an IBAN through the shared service.
 /// </summary>
 public class IBANValidationAttribute : ValidationAttribute
 {

@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations;
 namespace BRIGHT.Shared.UI.Attributes;
 
 /// <summary>
-/// Validates the value as a CommercialRegister number, with the country read from another property
+/// Validates the value as a KvK number, with the country read from another property
 /// of the same object.
 /// </summary>
 public class KvKValidationAttribute : ValidationAttribute

@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations;
 namespace BRIGHT.Shared.UI.Attributes;
 
 /// <summary>
-/// Validates the value as a TaxNumber through the shared service.
+/// Validates the value as a Steuer number through the shared service.
 /// </summary>
 public class SteuerNumberValidationAttribute : ValidationAttribute
 {
