@@ -133,7 +133,7 @@ public class BsComboBoxEdit : ComboBoxEdit, IBsLookupControl
                 break;
 
             case Key.Escape when EnableUndo:
-                RedoValue();
+                RestorePreviousValue();
                 e.Handled = true;
                 return true;
 
@@ -268,7 +268,7 @@ public class BsComboBoxEdit : ComboBoxEdit, IBsLookupControl
         e.Handled = true;
     }
 
-    private void RedoValue()
+    private void RestorePreviousValue()
     {
         EditValue = _previousEditValue;
         SelectedItem = _previousSelectedItem;

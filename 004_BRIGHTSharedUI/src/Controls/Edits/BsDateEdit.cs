@@ -83,7 +83,7 @@ public class BsDateEdit : DateEdit
                 break;
 
             case Key.Escape when EnableUndo:
-                RedoValue();
+                RestorePreviousValue();
                 e.Handled = true;
                 return;
 
@@ -107,7 +107,7 @@ public class BsDateEdit : DateEdit
         e.Handled = true;
     }
 
-    private void RedoValue()
+    private void RestorePreviousValue()
     {
         EditValue = _previousEditValue;
     }

@@ -76,7 +76,7 @@ namespace BRIGHT.Shared.UI.Controls.Edits
                 case Key.Escape:
                     if (EnableUndo)
                     {
-                        RedoValue();
+                        RestorePreviousValue();
                         e.Handled = true;
                         return;
                     }
@@ -95,7 +95,7 @@ namespace BRIGHT.Shared.UI.Controls.Edits
         /// <summary>
         /// Restores the snapshot. Before any focus or click, that snapshot is null.
         /// </summary>
-        private void RedoValue()
+        private void RestorePreviousValue()
         {
             EditValue = _previousEditValue;
         }

@@ -92,7 +92,7 @@ namespace BRIGHT.Shared.UI.Controls.Edits
                 case Key.Escape:
                     if (EnableUndo)
                     {
-                        RedoValue();
+                        RestorePreviousValue();
                         e.Handled = true;
                         return;
                     }
@@ -104,7 +104,7 @@ namespace BRIGHT.Shared.UI.Controls.Edits
         /// <summary>
         /// The text is set after the value, so the saved text is what stays displayed.
         /// </summary>
-        private void RedoValue()
+        private void RestorePreviousValue()
         {
             EditValue = _previousEditValue;
             Text = _previousText;

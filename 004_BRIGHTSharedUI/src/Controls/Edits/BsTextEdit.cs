@@ -90,7 +90,7 @@ public class BsTextEdit : TextEdit
                 return;
 
             case Key.Escape when EnableUndo:
-                RedoValue();
+                RestorePreviousValue();
                 e.Handled = true;
                 return;
 
@@ -101,7 +101,7 @@ public class BsTextEdit : TextEdit
         base.OnPreviewKeyDown(e);
     }
 
-    private void RedoValue()
+    private void RestorePreviousValue()
     {
         EditValue = _previousEditValue;
         Text = _previousText;
