@@ -230,7 +230,7 @@ public class Installer
     private bool RunAccessInstaller(string tempExeName)
     {
         // Start the Access Database Engine installer.
-        Process dotnetInstaller = new()
+        Process accessInstaller = new()
         {
             StartInfo = new ProcessStartInfo
             {
@@ -243,12 +243,12 @@ public class Installer
         };
 
         _logger.Info("Running Access Database Engine installer");
-        dotnetInstaller.Start();
-        dotnetInstaller.WaitForExit();
+        accessInstaller.Start();
+        accessInstaller.WaitForExit();
 
-        _logger.Info("Installer exited with code " + dotnetInstaller.ExitCode.ToString());
+        _logger.Info("Installer exited with code " + accessInstaller.ExitCode.ToString());
 
-        return dotnetInstaller.ExitCode == 0;
+        return accessInstaller.ExitCode == 0;
     }
 
     private void CreateTempInstaller(string tempExeName, byte[] installerBytes)

@@ -31,8 +31,8 @@ namespace BRIGHT.Shared.Implementation.Database
                                      WHERE name not in ('master', 'tempdb', 'model', 'msdb');
                                      """;
 
-                await using DbConnection DBConnection = new SqlConnection(connectionString);
-                return await DBConnection.QueryAsync<string>(query);
+                await using DbConnection connection = new SqlConnection(connectionString);
+                return await connection.QueryAsync<string>(query);
             }
             catch (Exception)
             {

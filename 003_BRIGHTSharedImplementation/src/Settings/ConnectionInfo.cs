@@ -69,8 +69,8 @@ namespace BRIGHT.Shared.Implementation.Settings
         /// </summary>
         public async Task ValidateConnectionAsync()
         {
-            var descriptor = GetConnectionString();
-            if (string.IsNullOrWhiteSpace(descriptor))
+            var connectionString = GetConnectionString();
+            if (string.IsNullOrWhiteSpace(connectionString))
             {
                 throw new InvalidOperationException("Connection string is empty.");
             }
@@ -79,7 +79,7 @@ namespace BRIGHT.Shared.Implementation.Settings
             {
                 case ConnectionType.SQL:
                     {
-                        await using var connection = new SqlConnection(descriptor);
+                        await using var connection = new SqlConnection(connectionString);
                         await connection.OpenAsync();
                         break;
                     }
@@ -90,7 +90,7 @@ namespace BRIGHT.Shared.Implementation.Settings
                     }
 
                     {
-                        await using var connection = new OleDbConnection(descriptor);
+                        await using var connection = new OleDbConnection(connectionString);
                         await connection.OpenAsync();
                         break;
                     }
@@ -116,15 +116,15 @@ namespace BRIGHT.Shared.Implementation.Settings
 
         private async Task<bool> IsValidSQLConnection()
         {
-            var descriptor = GetConnectionString();
+            var connectionString = GetConnectionString();
 
-            if (string.IsNullOrWhiteSpace(descriptor))
+            if (string.IsNullOrWhiteSpace(connectionString))
             {
                 return false;
             }
 
             // The connection is disposed on both the success and failure paths.
-            using (var connection = new SqlConnection(descriptor))
+            using (var connection = new SqlConnection(connectionString))
             {
                 try
                 {
@@ -141,13 +141,13 @@ namespace BRIGHT.Shared.Implementation.Settings
         [SupportedOSPlatform("windows")]
         private async Task<bool> IsValidAccessConnection()
         {
-            var first = GetConnectionString();
-            if (string.IsNullOrWhiteSpace(first))
+            var connectionString = GetConnectionString();
+            if (string.IsNullOrWhiteSpace(connectionString))
             {
                 return false;
             }
 
-            using (var connection = new OleDbConnection(first))
+            using (var connection = new OleDbConnection(connectionString))
             {
                 try
                 {

@@ -43,17 +43,17 @@ public class GLNNumberValidator : INumberValidator
     private bool ValidateNumberGLN(string number)
     {
         int[] weightFactor = [1, 3];
-        int someval = 0;
+        int sum = 0;
 
         for (var i = 0; i < MAXLENGTH; i++)
         {
-            var temp = number[i] - '0';
-            someval += (temp * weightFactor[i % 2]);
+            var digit = number[i] - '0';
+            sum += (digit * weightFactor[i % 2]);
         }
         // Rounds up to a multiple of 10. A sum that is already a multiple gives check digit 0.
-        var val1 = ((someval + 9) / 10) * 10;
-        var val2 = number[MAXLENGTH] - '0';
-        return val1 - someval == val2;
+        var roundedUp = ((sum + 9) / 10) * 10;
+        var checkDigit = number[MAXLENGTH] - '0';
+        return roundedUp - sum == checkDigit;
     }
 
     public string GetErrorMessage()

@@ -28,12 +28,12 @@ namespace BRIGHT.Shared.Implementation.NumberValidation.Validators
             switch (herdNumber.Length)
             {
                 case 4:
-                    var singleDigit = herdNumber.Substring(0, 1);
-                    var doubleDigit = herdNumber.Substring(0, 2);
+                    var firstLetter = herdNumber.Substring(0, 1);
+                    var firstTwoLetters = herdNumber.Substring(0, 2);
                     if (!Regex.Match(herdNumber, @"^[EFMS]\d{3}$|^CN\d{2}$").Success) return result;
                     result.IsValid = true;
-                    result.Role = GetRoleBySingleDigit(singleDigit);
-                    if (doubleDigit == "CN") result.Role = "AB";
+                    result.Role = GetRoleByFirstLetter(firstLetter);
+                    if (firstTwoLetters == "CN") result.Role = "AB";
                     break;
                 case 5:
                     if (!Regex.Match(herdNumber, @"^[D](\d{4})$").Success) return result;
@@ -51,13 +51,13 @@ namespace BRIGHT.Shared.Implementation.NumberValidation.Validators
         }
 
         /// <summary>
-        /// Gets the appropriate role based on the single digit prefix of the herd number.
+        /// Gets the appropriate role based on the first letter of the herd number.
         /// </summary>
-        /// <param name="singleDigit">The single character prefix (E, F, M, or S).</param>
+        /// <param name="firstLetter">The first letter (E, F, M, or S).</param>
         /// <returns>The determined role (PP, MP, LM, SH).</returns>
-        internal static string GetRoleBySingleDigit(string singleDigit)
+        internal static string GetRoleByFirstLetter(string firstLetter)
         {
-            return singleDigit switch
+            return firstLetter switch
             {
                 "E" => "PP",
                 "F" => "MP",

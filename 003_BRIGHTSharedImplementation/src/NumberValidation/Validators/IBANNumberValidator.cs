@@ -70,16 +70,16 @@ namespace BRIGHT.Shared.Implementation.NumberValidation.Validators
 
             // Calculate modulo 97 checksum
             var modClass = 1;
-            var result1 = 0;
+            var checksum = 0;
             for (var i = numericIban.Length - 1; i >= 0; i--)
             {
                 var current = numericIban[i] - '0';
-                result1 += modClass * current;
+                checksum += modClass * current;
                 modClass = modClass * 10 % 97;
             }
 
-            var final = result1 % 97;
-            result.IsValid = final == 1; // IBAN is valid when checksum equals 1
+            var remainder = checksum % 97;
+            result.IsValid = remainder == 1; // IBAN is valid when the remainder equals 1
 
             return result;
         }

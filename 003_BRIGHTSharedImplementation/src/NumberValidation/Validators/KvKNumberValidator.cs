@@ -51,10 +51,10 @@ namespace BRIGHT.Shared.Implementation.NumberValidation.Validators
             number = Regex.Replace(number, "[^0-9A-Z]", "");
             if (!Regex.Match(number, @"^[A-Z]{2}(?!0000000000)[0-2]\d{9}$").Success) return false;
             var base10 = number.Substring(2, 8);
-            var crtlFactor = number.Substring(10, 2);
+            var ctrlFactor = number.Substring(10, 2);
             var base10Int = int.Parse(base10);
-            var crtlInt = int.Parse(crtlFactor);
-            return 97 - (base10Int % 97) == crtlInt;
+            var ctrlInt = int.Parse(ctrlFactor);
+            return 97 - (base10Int % 97) == ctrlInt;
         }
 
         /// <summary>
