@@ -9,7 +9,7 @@ namespace BRIGHT.Installer.Helpers;
 public static class AccessHelper
 {
     /// <summary>The database version number of the application, kept in TblVersie.</summary>
-    public static async Task<int> GetAccessVersion(string connectionString)
+    public static async Task<int> GetDatabaseVersion(string connectionString)
     {
         await using var connection = new OleDbConnection(connectionString);
         await using var command = new OleDbCommand("SELECT MAX([Versie]) FROM [TblVersie]", connection);

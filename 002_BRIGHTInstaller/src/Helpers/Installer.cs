@@ -131,12 +131,12 @@ public class Installer
             if (_connectionType == ConnectionType.SQL)
             {
                 _logger.Info("Checking compatibility SQL");
-                currentDatabaseVersion = await SQLHelper.GetAccessVersion(GetSqlConnectionString(), _sqlCredential);
+                currentDatabaseVersion = await SQLHelper.GetDatabaseVersion(GetSqlConnectionString(), _sqlCredential);
             }
             else if (_connectionType == ConnectionType.Access)
             {
                 _logger.Info("Checking compatibility Access");
-                currentDatabaseVersion = await AccessHelper.GetAccessVersion(GetAccessConnectionString());
+                currentDatabaseVersion = await AccessHelper.GetDatabaseVersion(GetAccessConnectionString());
             }
             else
             {

@@ -9,7 +9,7 @@ namespace BRIGHT.Installer.Helpers;
 public static class SQLHelper
 {
     /// <summary>The database version number of the application, kept in TblVersie.</summary>
-    public static async Task<int> GetAccessVersion(string connectionString, SqlCredential credential)
+    public static async Task<int> GetDatabaseVersion(string connectionString, SqlCredential credential)
     {
         await using var connection = new SqlConnection(connectionString, credential);
         await using var command = new SqlCommand("SELECT MAX([Versie]) FROM [TblVersie]", connection);
