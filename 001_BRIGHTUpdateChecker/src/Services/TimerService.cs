@@ -10,9 +10,9 @@ namespace BRIGHT.UpdateChecker.Services
     /// </summary>
     public class TimerService : ITimerService
     {
-        private readonly System.Collections.Generic.List<System.Windows.Threading.DispatcherTimer> _timers = new List<DispatcherTimer>();
+        private readonly List<DispatcherTimer> _timers = new List<DispatcherTimer>();
 
-        public System.Windows.Threading.DispatcherTimer SetTimer(int hours, int minutes, int seconds, System.Action callback)
+        public DispatcherTimer SetTimer(int hours, int minutes, int seconds, Action callback)
         {
             // Components carry over, so (0, 90, 0) equals (1, 30, 0). A total outside the TimeSpan
             // range throws.
@@ -20,12 +20,12 @@ namespace BRIGHT.UpdateChecker.Services
             return SetTimer(interval, callback);
         }
 
-        public System.Windows.Threading.DispatcherTimer SetTimer(
-            System.TimeSpan interval,
-            System.Action callback)
+        public DispatcherTimer SetTimer(
+            TimeSpan interval,
+            Action callback)
         {
             // Created without a dispatcher, the timer ticks on the creating thread's dispatcher.
-            var dispatcherTimer = new System.Windows.Threading.DispatcherTimer
+            var dispatcherTimer = new DispatcherTimer
             {
                 Interval = interval
             };
@@ -39,11 +39,11 @@ namespace BRIGHT.UpdateChecker.Services
 
             return dispatcherTimer;
         }
-        public System.Windows.Threading.DispatcherTimer SetTimer(
-            System.TimeSpan interval,
-            System.Func<Task> callback)
+        public DispatcherTimer SetTimer(
+            TimeSpan interval,
+            Func<Task> callback)
         {
-            var dispatcherTimer = new System.Windows.Threading.DispatcherTimer
+            var dispatcherTimer = new DispatcherTimer
             {
                 Interval = interval
             };
@@ -58,7 +58,7 @@ namespace BRIGHT.UpdateChecker.Services
             return dispatcherTimer;
         }
 
-        public System.Windows.Threading.DispatcherTimer SetTimer(int hours, int minutes, int seconds, System.Func<Task> callback)
+        public DispatcherTimer SetTimer(int hours, int minutes, int seconds, Func<Task> callback)
         {
             var interval = new TimeSpan(hours, minutes, seconds);
             return SetTimer(interval, callback);

@@ -284,13 +284,13 @@ public class UpdateService : IUpdateService, IUpdateServiceInternal
             // A version change since the last run means the installer finished, so the row is
             // moved to Completed. The connector only advances a row that sits one progress step
             // below the new value.
-            await _databaseConnector.SetUpdateProgress(UpdateProgress.Completed, SystemUtility.CurrentUser, _brightCode!, curr);
+            await _databaseConnector.SetUpdateProgress(UpdateProgress.Completed, SystemUtility.CurrentUser, _brightCode, curr);
         }
         else
         {
             // Check if someone initialized a failed update
             // If this update was initialized by us, reset all initialized flags
-            var result = await _databaseConnector.GetUpdateInProgress(_brightCode!);
+            var result = await _databaseConnector.GetUpdateInProgress(_brightCode);
             if (result is UpdateStartedInfo updateStartedInfo)
             {
                 // Only a row started by the current user is marked Failed here. Another user's row
@@ -315,7 +315,7 @@ public class UpdateService : IUpdateService, IUpdateServiceInternal
         if (_databaseConnector is null)
             throw new InitializationException("Database connector was not properly initialized");
 
-        var result = await _databaseConnector.GetUpdateInProgress(_brightCode!);
+        var result = await _databaseConnector.GetUpdateInProgress(_brightCode);
         if (result is UpdateStartedInfo updateStartedInfo)
         {
             if (updateStartedInfo.InitializedBy != SystemUtility.CurrentUser)
@@ -336,7 +336,7 @@ public class UpdateService : IUpdateService, IUpdateServiceInternal
         if (_databaseConnector is null)
             throw new InitializationException("Database connector was not properly initialized.");
 
-        await _databaseConnector.SetUpdateProgress(UpdateProgress.Failed, initializedBy, _brightCode!);
+        await _databaseConnector.SetUpdateProgress(UpdateProgress.Failed, initializedBy, _brightCode);
     }
 
     /// <summary>
@@ -349,7 +349,7 @@ public class UpdateService : IUpdateService, IUpdateServiceInternal
             if (!_isInitialized)
                 throw new InitializationException("Initialize() should be called before running any update logic.");
 
-            if (_isInitialized is false || Updater is null || string.IsNullOrWhiteSpace(_appCastUrl))
+            if (Updater is null || string.IsNullOrWhiteSpace(_appCastUrl))
                 throw new InitializationException("Database connector was not properly initialized.");
 
             // Nothing is stored and no event is raised unless an update is available. Until then,
@@ -530,7 +530,7 @@ public class UpdateService : IUpdateService, IUpdateServiceInternal
         var update = GetUpdate();
         // Recorded before the download so other users see the update as Started. If this process
         // ends before the restart, the next Init by the same user marks the row Failed.
-        await _databaseConnector!.SetUpdateProgress(UpdateProgress.Started, SystemUtility.CurrentUser!, _brightCode!, update.Version);
+        await _databaseConnector!.SetUpdateProgress(UpdateProgress.Started, SystemUtility.CurrentUser, _brightCode, update.Version);
 
         await Updater.InitAndBeginDownload(update);
     }
@@ -561,7 +561,7 @@ public class UpdateService : IUpdateService, IUpdateServiceInternal
 
     private async Task<bool> HandleInitializeUpdate()
     {
-        var result = await _databaseConnector!.GetUpdateInProgress(_brightCode!);
+        var result = await _databaseConnector!.GetUpdateInProgress(_brightCode);
         // Both Started and Initialized rows block, including rows from the current user. A second
         // BeginUpdate in the same process therefore also asks for a takeover.
         if (result is UpdateStartedInfo updateStartedInfo && updateStartedInfo.Progress is UpdateProgress.Started or UpdateProgress.Initialized)
@@ -620,7 +620,7 @@ public class UpdateService : IUpdateService, IUpdateServiceInternal
         if (Updater is null || _databaseConnector is null)
             throw new InitializationException("Updater was not properly initialized.");
 
-        await _databaseConnector.SetUpdateInitializedFlag(GetUpdate(), _brightCode!);
+        await _databaseConnector.SetUpdateInitializedFlag(GetUpdate(), _brightCode);
 
         // Set only after the row is written, so a database failure leaves it false.
         IsInitializingUser = true;
@@ -709,8 +709,8 @@ public class UpdateService : IUpdateService, IUpdateServiceInternal
             { "application_path", "\"" + APPLICATION_PATH + "\"" },
             { "download_link", _appCast.Channel.Link },
             { "force_framework_update", _appCast.Channel.ForceFrameworkUpdate },
-            { "brightCode", (int)_brightCode! },
-            { "brightCodeAppCompat", (int)_brightCodeAppCompat! },
+            { "brightCode", (int)_brightCode },
+            { "brightCodeAppCompat", (int)_brightCodeAppCompat },
             { "version", "\"" + _appCast.Channel.Item!.Enclosure!.Version + "\"" },
             { "update", "true" }
         };

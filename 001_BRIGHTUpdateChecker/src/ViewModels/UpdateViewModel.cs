@@ -159,7 +159,7 @@ namespace BRIGHT.UpdateChecker.ViewModels
         private string GetReleaseNotes(AppCastItem update)
         {
             using var httpClient = new HttpClient();
-            return httpClient.GetString(new System.Uri(update.ReleaseNotesLink));
+            return httpClient.GetString(new Uri(update.ReleaseNotesLink));
         }
 
         private void OnDownloadStart(AppCastItem item, string path)

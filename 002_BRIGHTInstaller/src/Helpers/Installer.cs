@@ -365,9 +365,9 @@ public class Installer
             List<string> foldersToExecute = await GetMigrationFoldersToExecute(mainMigrationsFolder);
             foreach (string dir in foldersToExecute)
             {
-                _logger.Info("Starting migrations for " + System.IO.Path.GetFileName(dir) + ".");
+                _logger.Info("Starting migrations for " + Path.GetFileName(dir) + ".");
                 await ExecuteScripts(dir, connectionString);
-                await SQLHelper.SetLastMigrationVersion(System.IO.Path.GetFileName(dir), brightCode, connectionString, _sqlCredential);
+                await SQLHelper.SetLastMigrationVersion(Path.GetFileName(dir), brightCode, connectionString, _sqlCredential);
                 _logger.Info("Finished migrations for this version.");
             }
         }
@@ -433,7 +433,7 @@ public class Installer
                 dir.Version = version;
             }
 
-            dir.Resources.AddRange(mig.Select(x => x));
+            dir.Resources.AddRange(mig);
 
             installerMigrationFolders.Add(dir);
         }
@@ -480,7 +480,7 @@ public class Installer
         string[] sqlScripts = System.IO.Directory.GetFiles(scriptsFolder, "*.sql");
 
         string catalog = _startupArgsProvider.Get("catalog");
-        string version = System.IO.Path.GetFileName(scriptsFolder);
+        string version = Path.GetFileName(scriptsFolder);
         _logger.Info("Starting migrations for " + version + ".");
         _logger.Info(sqlScripts.Length.ToString() + " scripts found.");
 

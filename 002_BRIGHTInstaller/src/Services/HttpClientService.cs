@@ -31,8 +31,8 @@ public static class HttpClientService
         var httpResponse = await client.SendAsync(request);
         var options = new JsonSerializerOptions(JsonSerializerDefaults.Web) { AllowTrailingCommas = true };
         // A JSON null body maps to NoBrightAppsFoundException.
-        var apps = await httpResponse.Content.ReadFromJsonAsync(typeof(List<BrightApp>), options)
-            as IEnumerable<BrightApp> ?? throw new NoBrightAppsFoundException(appsJsonUrl);
+        var apps = await httpResponse.Content.ReadFromJsonAsync<List<BrightApp>>(options)
+            ?? throw new NoBrightAppsFoundException(appsJsonUrl);
         // The check runs after the Active filter, so a list holding only inactive apps throws too.
         var activeApps = apps.Where(x => x.Active).OrderBy(x => x.ApplicationName).ToList();
         if (activeApps.Count == 0)

@@ -41,6 +41,6 @@ public class BICNumberValidator : INumberValidator
     }
     public string GetErrorMessage()
     {
-        return BRIGHT.Shared.Resources.Language.Language.INCORRECT_BIC;
+        return Language.INCORRECT_BIC;
     }
 }

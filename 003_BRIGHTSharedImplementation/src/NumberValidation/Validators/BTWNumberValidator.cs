@@ -178,8 +178,7 @@ public class BTWNumberValidator : INumberValidator
             product = 0;
         }
 
-        // 48 is the code of '0', so this is the numeric value of the last digit.
-        return (int)numbers[8] - 48 == product;
+        return numbers[8] - '0' == product;
     }
     public string GetErrorMessage()
     {

@@ -60,6 +60,6 @@ public class BeslagNumberValidator : INumberValidator
     }
     public string GetErrorMessage()
     {
-        return BRIGHT.Shared.Resources.Language.Language.SLAG_NUMR_INCORRECT;
+        return Language.SLAG_NUMR_INCORRECT;
     }
 }

@@ -46,6 +46,6 @@ public class CompanyNumberValidator : INumberValidator
     }
     public string GetErrorMessage()
     {
-        return BRIGHT.Shared.Resources.Language.Language.INCORRECT_FARM_NUMR;
+        return Language.INCORRECT_FARM_NUMR;
     }
 }

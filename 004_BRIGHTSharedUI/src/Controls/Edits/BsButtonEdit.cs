@@ -70,7 +70,7 @@ public class BsButtonEdit : ButtonEdit
     {
         // Turns off the built-in default button so the image button added below is the only one.
         AllowDefaultButton = false;
-        base.HorizontalContentAlignment = HorizontalAlignment.Left;
+        HorizontalContentAlignment = HorizontalAlignment.Left;
 
         _buttonInfo = new ImageButtonInfo();
         Buttons.Add(_buttonInfo);

@@ -1,6 +1,7 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Editors;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace BRIGHT.Shared.UI.Controls.Edits;
@@ -43,7 +44,7 @@ public class BsLookupEditButton : BsLookupEdit
     public static readonly DependencyProperty ButtonCommandProperty =
         DependencyProperty.Register(
             nameof(ButtonCommand),
-            typeof(System.Windows.Input.ICommand),
+            typeof(ICommand),
             typeof(BsLookupEditButton),
             new PropertyMetadata(null, OnButtonPropertyChanged));
 
@@ -93,9 +94,9 @@ public class BsLookupEditButton : BsLookupEdit
         set => SetValue(ButtonGlyphProperty, value);
     }
 
-    public System.Windows.Input.ICommand ButtonCommand
+    public ICommand ButtonCommand
     {
-        get => (System.Windows.Input.ICommand)GetValue(ButtonCommandProperty);
+        get => (ICommand)GetValue(ButtonCommandProperty);
         set => SetValue(ButtonCommandProperty, value);
     }
 
@@ -152,12 +153,12 @@ public class BsLookupEditButton : BsLookupEdit
 
             return imageSource;
         }
-        catch (System.Exception ex)
+        catch (Exception ex)
         {
             // This runs in a static field initializer. A failure surfaces as
             // TypeInitializationException, and the type then cannot be used for the rest of the
             // process.
-            throw new System.InvalidOperationException(
+            throw new InvalidOperationException(
                 "Failed to load default button glyph.",
                 ex);
         }
