@@ -10,17 +10,10 @@ public static class HttpClientService
 {
     public static async Task DownloadFileAsync(this HttpClient client, Uri uri, string fileName)
     {
-        try
-        {
-            using var s = await client.GetStreamAsync(uri);
-            // FileMode.Create overwrites any existing file at this path.
-            using var fs = new FileStream(fileName, FileMode.Create);
-            await s.CopyToAsync(fs);
-        }
-        catch (Exception)
-        {
-            throw;
-        }
+        using var s = await client.GetStreamAsync(uri);
+        // FileMode.Create overwrites any existing file at this path.
+        using var fs = new FileStream(fileName, FileMode.Create);
+        await s.CopyToAsync(fs);
     }
 
     public static async Task<IEnumerable<BrightApp>> GetBrightApps()

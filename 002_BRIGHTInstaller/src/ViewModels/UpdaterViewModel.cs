@@ -88,10 +88,6 @@ public partial class UpdaterViewModel : ObservableObject, IUpdateManager
             ErrorLabel = e.Message;
             _startupArgsProvider.Clear();
         }
-        catch (Exception)
-        {
-            throw;
-        }
         finally
         {
             // This runs on success, on a compatibility error and on a rethrow alike.
