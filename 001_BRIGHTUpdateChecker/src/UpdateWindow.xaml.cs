@@ -1,7 +1,5 @@
 using System.ComponentModel;
-using System.Windows;
 using BRIGHT.UpdateChecker.ViewModels;
-using MdXaml;
 
 namespace BRIGHT.UpdateChecker;
 

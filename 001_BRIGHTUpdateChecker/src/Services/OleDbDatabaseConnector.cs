@@ -1,5 +1,4 @@
 using System.Data;
-using System.Data.Common;
 using System.Data.OleDb;
 using BRIGHT.Shared.Abstractions.Settings;
 using BRIGHT.UpdateChecker.Exceptions;

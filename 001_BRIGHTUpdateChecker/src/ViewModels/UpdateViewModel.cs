@@ -1,4 +1,3 @@
-using BRIGHT.UpdateChecker.Delegates;
 using BRIGHT.UpdateChecker.EventArguments;
 using BRIGHT.UpdateChecker.ExtensionsMethods;
 using BRIGHT.UpdateChecker.Services;

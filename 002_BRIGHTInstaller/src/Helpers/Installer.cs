@@ -1,11 +1,9 @@
 using BRIGHT.Installer.EventArgs;
-using BRIGHT.Installer.Models;
 using static BRIGHT.Installer.Models.BrightApp;
 using BRIGHT.Installer.Services;
 using BRIGHT.Shared.Abstractions.Settings;
 using BRIGHT.Shared.Implementation.Settings;
 using Microsoft.Data.SqlClient;
-using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using BRIGHT.Installer.Exceptions;
-using BRIGHT.Installer.Models;
 using static BRIGHT.Installer.Models.BrightApp;
 using BRIGHT.Installer.Services;
 using BRIGHT.Shared.Abstractions.Settings;

@@ -2,7 +2,6 @@ using System;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using BRIGHT.Shared.Abstractions.Settings;
-using BRIGHT.Shared.Implementation.Settings;
 
 namespace BRIGHT.Shared.Implementation.Converters;
 

@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.Threading.Tasks;
 using BRIGHT.Shared.Abstractions.Database;
 using BRIGHT.Shared.Abstractions.Settings;
-using BRIGHT.Shared.Implementation.NumberValidation.Validators;
 using Dapper;
 using Microsoft.Data.SqlClient;
 

@@ -1,5 +1,4 @@
 using BRIGHT.Shared.Abstractions.NumberValidation;
-using System.Security.Cryptography.X509Certificates;
 
 namespace BRIGHT.Shared.Implementation.NumberValidation;
 

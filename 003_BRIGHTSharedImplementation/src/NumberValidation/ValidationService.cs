@@ -1,6 +1,5 @@
 using BRIGHT.Shared.Abstractions.NumberValidation;
 using BRIGHT.Shared.Implementation.NumberValidation.Validators;
-using System.ComponentModel.DataAnnotations;
 
 namespace BRIGHT.Shared.Implementation.NumberValidation;
 

@@ -1,4 +1,3 @@
-using System.Data.Common;
 using System.Data.OleDb;
 using System.Runtime.Versioning;
 using System.Text.Json.Serialization;

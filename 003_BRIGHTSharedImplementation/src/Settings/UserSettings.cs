@@ -1,7 +1,4 @@
 using BRIGHT.Shared.Abstractions.Settings;
-using BRIGHT.Shared.Implementation.Converters;
-using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace BRIGHT.Shared.Implementation.Settings;
 

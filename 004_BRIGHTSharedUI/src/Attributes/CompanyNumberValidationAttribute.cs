@@ -1,4 +1,3 @@
-using BRIGHT.Shared.Abstractions.NumberValidation;
 using BRIGHT.Shared.Implementation.NumberValidation;
 using System.ComponentModel.DataAnnotations;
 

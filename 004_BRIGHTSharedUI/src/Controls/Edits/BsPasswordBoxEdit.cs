@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Editors;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace BRIGHT.Shared.UI.Controls.Edits

@@ -1,8 +1,6 @@
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Grid.LookUp;
 using System.Windows;
 using System.Windows.Input;
-using EditorsInfo = DevExpress.Xpf.Editors.Helpers;
 
 namespace BRIGHT.Shared.UI.Controls.Edits
 {
