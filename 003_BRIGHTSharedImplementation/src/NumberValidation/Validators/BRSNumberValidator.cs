@@ -51,7 +51,7 @@ public class BRSNumberValidator : INumberValidator
         int[] vermenigvuldigers = [1, 2, 3, 4, 5, 6, 7, 8];
         // An 8-digit input gets a leading zero so the check digit is always at index 8. A check
         // digit of 0 never matches.
-        string paddedBRS = BRS.PadLeft(9, '0');
+        string paddedBRS = BRS.PadLeft(MAXLENGTH, '0');
         int som = 0;
 
         // calculate sum

@@ -160,7 +160,7 @@ public class BTWNumberValidator : INumberValidator
     {
         int product = 10;
         int sum = 0;
-        for (var i = 0; i < 8; i++)
+        for (var i = 0; i < MAXDENUMBERSLENGTH; i++)
         {
             sum = ((numbers[i] - '0') + product) % 10;
             if (sum == 0)

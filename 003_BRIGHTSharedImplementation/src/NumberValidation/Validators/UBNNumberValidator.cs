@@ -48,9 +48,9 @@ namespace BRIGHT.Shared.Implementation.NumberValidation.Validators
         public bool ValidateNumberUBN(string UBN)
         {
             int[] weights = { 1, 7, 3, 1, 7, 3, 1 };
-            string ubn = UBN.PadLeft(7, '0');
+            string ubn = UBN.PadLeft(MAXLENGTH, '0');
             int sum = 0;
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < MAXLENGTH; i++)
             {
                 int digit = ubn[i] - '0';
                 sum += digit * weights[i];
