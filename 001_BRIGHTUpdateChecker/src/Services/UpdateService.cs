@@ -684,9 +684,7 @@ public class UpdateService : IUpdateService, IUpdateServiceInternal
             throw new InitializationException("UpdateInfo was not initialized.");
 
         // Only the first entry of Updates is used, and an empty list throws above.
-        var update = _updateInfo.Updates.First();
-
-        return update;
+        return _updateInfo.Updates.First();
     }
 
     /// <summary>

@@ -59,9 +59,7 @@ public class DatabaseService : IDatabaseService
             }
 
             _databaseRepository.SetConnectionInfo(connectionInfo);
-            var databases = (await _databaseRepository.GetDatabasesAsync()).OrderBy(database => database).ToList();
-
-            return databases;
+            return (await _databaseRepository.GetDatabasesAsync()).OrderBy(database => database).ToList();
         }
         finally
         {
